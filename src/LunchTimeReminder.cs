@@ -86,8 +86,10 @@ namespace LunchTimeExample
 
         public void StopConnection()
         {
-            // Only sets the flag, so the thread leaves after its current one-second sleep.
+            // Sets the flag and waits for the thread, which leaves after its current one-second sleep
+            // without checking again, so a later start runs one thread and no reminder comes after a stop.
             this.ShouldStop = true;
+            bkThread.Join();
         }
 
         private void ThreadFunc()
@@ -99,7 +101,7 @@ namespace LunchTimeExample
                 try
                 {
                     Thread.Sleep(1000);
-                    if (nextTimeToCheckForNotifications < DateTime.UtcNow)
+                    if (!this.ShouldStop && nextTimeToCheckForNotifications < DateTime.UtcNow)
                     {
                         // The schedule uses local time, but the throttle above compares against
                         // UTC.
