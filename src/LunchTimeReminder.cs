@@ -50,7 +50,7 @@ namespace LunchTimeExample
             // is raised.
             string chosen = strs[randomizer.Next(strs.Count)];
             subject = @"Your restaurant today is " + weightedNames[chosen];
-            body = subject + @" is the restaurant SmarterNotify randomly chose for today";
+            body = weightedNames[chosen] + @" is the restaurant SmarterNotify randomly chose for today";
         }
         # endregion
 
@@ -89,7 +89,7 @@ namespace LunchTimeExample
             // Sets the flag and waits for the thread, which leaves after its current one-second sleep
             // without checking again, so a later start runs one thread and no reminder comes after a stop.
             this.ShouldStop = true;
-            bkThread.Join();
+            bkThread?.Join();
         }
 
         private void ThreadFunc()

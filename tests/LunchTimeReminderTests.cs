@@ -74,6 +74,8 @@ namespace LunchTimeExample.Tests
             var reminders = new BlockingCollection<ReminderValue>();
             INotifyPluginProvider plugin = new LunchTimeReminder();
             plugin.AddNotification += (sender, e) => reminders.Add(e.Notification);
+            // A stop before any start does nothing.
+            plugin.StopConnection();
             plugin.StartConnection();
             Thread.Sleep(500);
             plugin.StopConnection();
