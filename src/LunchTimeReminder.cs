@@ -105,7 +105,7 @@ namespace LunchTimeExample
                     {
                         // The schedule uses local time, but the throttle above compares against
                         // UTC.
-                        if (@DateTime.Now.DayOfWeek != DayOfWeek.Saturday
+                        if (DateTime.Now.DayOfWeek != DayOfWeek.Saturday
                             && DateTime.Now.DayOfWeek != DayOfWeek.Sunday
                             && DateTime.Now.Date != LastLunchTimeSent.Date
                             && DateTime.Now.Hour == 11 && DateTime.Now.Minute == 58)
